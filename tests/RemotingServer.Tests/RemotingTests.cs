@@ -3,7 +3,6 @@ using CommandInterfaces;
 using InstrumentInterface;
 using ParamObj;
 using RemoteInterface;
-using RemotingServer;
 using Xunit;
 
 namespace RemotingServer.Tests
