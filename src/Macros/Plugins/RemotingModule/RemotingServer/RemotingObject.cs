@@ -42,8 +42,7 @@ namespace RemotingServer
                     ICommandInterface ci = mac.CreateInitializedCommand(cmd);
                     if(ci != null)
                     {
-                        bool ok  = ci.Run(RunModes.RobsonRun, m_ContextObject);
-                        if(ok == true)
+                        if(ci.Run(RunModes.RobsonRun, m_ContextObject))
                             MostRecentStatus = 1;
                     }
                 }
@@ -131,8 +130,7 @@ namespace RemotingServer
                 ParamObject param = GetNamedParamObject(ParameterName.Trim(), out FieldName);
                 if (param != null && FieldName != null)
                 {
-                    bool ok = param.SetStringByName(FieldName.Trim(), Value);
-                    if (ok == true)
+                    if (param.SetStringByName(FieldName.Trim(), Value))
                     {
                         status = 1;
                         if (param is IDevice)
